@@ -1,0 +1,135 @@
+using System;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.IO;
+
+namespace AppsTool
+{
+    /// <summary>
+    /// Runs the VM (svm.exe) of one app and reports its output and its status changes. Events come
+    /// from the process's threads; the handler marshals them to the UI.
+    /// </summary>
+    public class Svm : IDisposable
+    {
+        public enum MsgType { Log, Status }
+        public enum SvmStatus { Stopped, Running }
+
+        public delegate void ChangeHandler(MsgType type, object value);
+
+        public event ChangeHandler OnChange;
+
+        public SvmStatus Status { get; private set; }
+
+        /// <summary>
+        /// The status before the last change, so a handler can tell a stop from a failed start.
+        /// </summary>
+        public SvmStatus PreviousStatus { get; private set; }
+
+        /// <summary>
+        /// Held while the VM starts and while its end is reported, so a VM that exits at once is
+        /// reported stopped only after it is reported running and after its last line.
+        /// </summary>
+        private readonly object mStatusLock = new object();
+
+        private Process mProcess;
+
+        /// <summary>
+        /// Starts the app's own svm.exe in the app folder. A start that fails is reported as a Log
+        /// message and leaves the status Stopped.
+        /// </summary>
+        public void Start(string appPath)
+        {
+            Process process = new Process();
+            process.StartInfo.FileName = Path.Combine(appPath, "svm.exe");
+            process.StartInfo.Arguments = "kits.scode app.sab";
+            process.StartInfo.WorkingDirectory = appPath;
+            process.StartInfo.UseShellExecute = false;
+            process.StartInfo.CreateNoWindow = true;
+            process.StartInfo.RedirectStandardOutput = true;
+            process.StartInfo.RedirectStandardError = true;
+            process.EnableRaisingEvents = true;
+            process.OutputDataReceived += Process_DataReceived;
+            process.ErrorDataReceived += Process_DataReceived;
+            process.Exited += Process_Exited;
+
+            lock (mStatusLock)
+            {
+                try
+                {
+                    process.Start();
+                }
+                catch (Win32Exception e)
+                {
+                    WriteLog(e.Message);
+                    return;
+                }
+                mProcess = process;
+                process.BeginOutputReadLine();
+                process.BeginErrorReadLine();
+                SetStatus(SvmStatus.Running);
+            }
+        }
+
+        /// <summary>
+        /// Ends the VM if one runs; with wait, returns only once it has exited.
+        /// </summary>
+        public void Stop(bool wait)
+        {
+            Process process = mProcess;
+            if (process == null || process.HasExited)
+            {
+                return;
+            }
+            process.Kill();
+            if (wait)
+            {
+                process.WaitForExit();
+            }
+        }
+
+        public void Dispose()
+        {
+            Stop(true);
+        }
+
+        private void Process_DataReceived(object sender, DataReceivedEventArgs e)
+        {
+            // A null line marks the end of the stream.
+            if (e.Data != null)
+            {
+                WriteLog(e.Data);
+            }
+        }
+
+        private void Process_Exited(object sender, EventArgs e)
+        {
+            lock (mStatusLock)
+            {
+                // Without a timeout, WaitForExit also waits for the end of the output streams.
+                ((Process)sender).WaitForExit();
+                SetStatus(SvmStatus.Stopped);
+            }
+        }
+
+        private void SetStatus(SvmStatus status)
+        {
+            PreviousStatus = Status;
+            Status = status;
+            Raise(MsgType.Status, status);
+        }
+
+        private void WriteLog(string message)
+        {
+            Raise(MsgType.Log, message);
+        }
+
+        private void Raise(MsgType type, object value)
+        {
+            ChangeHandler handler = OnChange;
+            if (handler != null)
+            {
+                handler(type, value);
+            }
+        }
+    }
+}
