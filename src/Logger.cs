@@ -8,6 +8,11 @@ namespace AppsTool
         private static string logFileName;
 
         /// <summary>
+        /// The VM's output and error streams write from their own threads.
+        /// </summary>
+        private static readonly object writeLock = new object();
+
+        /// <summary>
         /// Runs once before the first use of Logger. It deletes the previous log so each run starts
         /// fresh, then writes a timestamp header.
         /// </summary>
@@ -40,8 +45,19 @@ namespace AppsTool
             return logFileName;
         }
 
+        /// <summary>
+        /// Appends the message as one line. Nothing is written when the file name is unknown.
+        /// </summary>
         public static void WriteLog(string message)
         {
+            if (string.IsNullOrEmpty(logFileName))
+            {
+                return;
+            }
+            lock (writeLock)
+            {
+                File.AppendAllText(logFileName, message + Environment.NewLine);
+            }
         }
     }
 }

@@ -118,8 +118,12 @@ namespace AppsTool
             Raise(MsgType.Status, status);
         }
 
+        /// <summary>
+        /// The log file records what the console shows.
+        /// </summary>
         private void WriteLog(string message)
         {
+            Logger.WriteLog(message);
             Raise(MsgType.Log, message);
         }
 

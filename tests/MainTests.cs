@@ -225,6 +225,16 @@ namespace AppsTool.Tests
             Assert.Throws<ArgumentException>(() => Process.GetProcessById(pid));
         }
 
+        [Fact]
+        public void StartApp_WritesTheVmOutputToTheLogFile()
+        {
+            StartApp(true);
+
+            string log = File.ReadAllText(Path.Combine(Utils.GetExeDirectory(), "log.txt"));
+            Assert.StartsWith("=======", log);
+            Assert.Contains("started: kits.scode", log);
+        }
+
         /// <summary>
         /// Shows Main on an app copied from the stand-in VM's template, with or without its app.sab,
         /// and clicks Start; with the file it waits for the VM's start line.
