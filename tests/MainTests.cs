@@ -176,11 +176,7 @@ namespace AppsTool.Tests
         {
             Main main = StartApp(true);
 
-            foreach (string name in new string[] { "mComBoxAppList", "mSedonaTextBox", "mBtnStart", "mBtnDelete", "mBtnChoose" })
-            {
-                Assert.False(Find<Control>(main, name).Enabled, name);
-            }
-            Assert.True(Find<Button>(main, "mBtnStop").Enabled);
+            AssertLockedWhileRunning(main, true);
         }
 
         [Fact]
@@ -191,11 +187,7 @@ namespace AppsTool.Tests
             Find<Button>(main, "mBtnStop").PerformClick();
 
             WaitFor(() => ConsoleOf(main).Contains("***Application Stopped***"));
-            foreach (string name in new string[] { "mComBoxAppList", "mSedonaTextBox", "mBtnStart", "mBtnDelete", "mBtnChoose" })
-            {
-                Assert.True(Find<Control>(main, name).Enabled, name);
-            }
-            Assert.False(Find<Button>(main, "mBtnStop").Enabled);
+            AssertLockedWhileRunning(main, false);
         }
 
         [Fact]
@@ -255,6 +247,18 @@ namespace AppsTool.Tests
                 WaitFor(() => ConsoleOf(main).Contains("started: kits.scode"));
             }
             return main;
+        }
+
+        /// <summary>
+        /// While a VM runs, only Stop (and Create) stay usable; once it stops, Stop is the one locked.
+        /// </summary>
+        private static void AssertLockedWhileRunning(Main main, bool running)
+        {
+            foreach (string name in new string[] { "mComBoxAppList", "mSedonaTextBox", "mBtnStart", "mBtnDelete", "mBtnChoose" })
+            {
+                Assert.True(Find<Control>(main, name).Enabled != running, name);
+            }
+            Assert.Equal(running, Find<Button>(main, "mBtnStop").Enabled);
         }
 
         private void CopyStubTemplate(string name, string target)
