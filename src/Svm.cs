@@ -26,8 +26,8 @@ namespace AppsTool
         public SvmStatus PreviousStatus { get; private set; }
 
         /// <summary>
-        /// Held while the VM starts and while its end is reported, so a VM that exits at once is
-        /// reported stopped only after it is reported running and after its last line.
+        /// Held while the VM starts, so a VM that exits at once is reported stopped only after it is
+        /// reported running.
         /// </summary>
         private readonly object mStatusLock = new object();
 
@@ -83,7 +83,9 @@ namespace AppsTool
             process.Kill();
             if (wait)
             {
-                process.WaitForExit();
+                // A timeout, even the longest, waits for the process alone and not for the end of
+                // its output, whose handler may be waiting for this (the UI) thread.
+                process.WaitForExit(int.MaxValue);
             }
         }
 
@@ -103,12 +105,15 @@ namespace AppsTool
 
         private void Process_Exited(object sender, EventArgs e)
         {
+            // Waits until Start has reported Running. The lock is not held while reporting: the
+            // handler waits for the UI thread, which may be in Start for the next VM.
             lock (mStatusLock)
             {
-                // Without a timeout, WaitForExit also waits for the end of the output streams.
-                ((Process)sender).WaitForExit();
-                SetStatus(SvmStatus.Stopped);
             }
+            // Without a timeout, WaitForExit also waits for the end of the output streams, so the
+            // stop is reported after the VM's last line.
+            ((Process)sender).WaitForExit();
+            SetStatus(SvmStatus.Stopped);
         }
 
         private void SetStatus(SvmStatus status)

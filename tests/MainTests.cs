@@ -186,7 +186,7 @@ namespace AppsTool.Tests
 
             Find<Button>(main, "mBtnStop").PerformClick();
 
-            WaitFor(() => ConsoleOf(main).Contains("***Application Stopped***"));
+            WaitForStopBanner(main);
             AssertLockedWhileRunning(main, false);
         }
 
@@ -194,7 +194,7 @@ namespace AppsTool.Tests
         public void StartApp_ThatExitsOrCannotStart_LogsTheError()
         {
             Main main = StartApp(false);
-            WaitFor(() => ConsoleOf(main).Contains("***Application Stopped***"));
+            WaitForStopBanner(main);
             Assert.Contains("cannot open app.sab", ConsoleOf(main).Split(new string[] { "***" }, StringSplitOptions.None)[0]);
 
             Find<RichTextBox>(main, "mLogRichBox").Clear();
@@ -342,6 +342,15 @@ namespace AppsTool.Tests
         private static T Find<T>(Control root, string name) where T : Control
         {
             return (T)root.Controls.Find(name, true)[0];
+        }
+
+        /// <summary>
+        /// Waits for the banner's closing blank line, so the VM's end is fully reported before a
+        /// test goes on and its window is closed.
+        /// </summary>
+        private static void WaitForStopBanner(Main main)
+        {
+            WaitFor(() => ConsoleOf(main).EndsWith("***Application Stopped***\n\n"));
         }
 
         private static void WaitFor(Func<bool> condition)
