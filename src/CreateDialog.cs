@@ -262,11 +262,13 @@ namespace AppsTool
         }
 
         /// <summary>
-        /// Create is enabled only when the name and all three selections have text.
+        /// Create is enabled only when the name and all three selections have text, and the name
+        /// holds no character that is invalid in a file name, such as a folder separator, so the app
+        /// stays directly under apps.
         /// </summary>
         private void UpdateUIStatus()
         {
-            if (string.IsNullOrEmpty(mNameTextBox.Text) || string.IsNullOrEmpty(mControllerTypeComBox.Text) || string.IsNullOrEmpty(mBrandComBox.Text) || string.IsNullOrEmpty(mSvmComBox.Text))
+            if (string.IsNullOrEmpty(mNameTextBox.Text) || mNameTextBox.Text.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0 || string.IsNullOrEmpty(mControllerTypeComBox.Text) || string.IsNullOrEmpty(mBrandComBox.Text) || string.IsNullOrEmpty(mSvmComBox.Text))
             {
                 mBtnCreate.Enabled = false;
             }

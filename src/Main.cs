@@ -247,9 +247,12 @@ namespace AppsTool
 
         private void mBtnCreate_Click(object sender, EventArgs e)
         {
-            // ShowDialog blocks until the dialog closes. The list is refreshed whether or not an
-            // app was created.
-            new CreateDialog(mSedonaTextBox.Text).ShowDialog();
+            // ShowDialog blocks until the dialog closes, and Close doesn't dispose a modal dialog.
+            // The list is refreshed whether or not an app was created.
+            using (CreateDialog dialog = new CreateDialog(mSedonaTextBox.Text))
+            {
+                dialog.ShowDialog();
+            }
 
             UpdateAppListComBox();
         }

@@ -106,7 +106,7 @@ namespace AppsTool.Tests
         }
 
         [Fact]
-        public void Create_ListsTemplatesByRule_CopiesOne_AndRefusesAnExistingName()
+        public void Create_ListsTemplatesByRule_CopiesOne_AndRefusesAnExistingOrPathName()
         {
             string templates = Path.Combine(mRoot, "templates");
             foreach (string name in new string[] { "slct_V3.2.0", "cwe_V3.1.0", "quaratixFS_V3.0.1" })
@@ -143,6 +143,11 @@ namespace AppsTool.Tests
             Assert.Contains(MainText("Message_Title_Error") + "|plant " + MainText("Message_AlreadyExists"), mDialogs);
             Assert.Equal(File.ReadAllText(Path.Combine(templates, "slct_V3.2.0", "app.sab")), File.ReadAllText(Path.Combine(app, "app.sab")));
             Assert.True(again.Visible);
+
+            // A name with a folder part would put the app outside apps/.
+            Find<TextBox>(again, "mNameTextBox").Text = "../escaped";
+            Find<Button>(again, "mBtnCreate").PerformClick();
+            Assert.False(Directory.Exists(Path.Combine(sedona, "escaped")));
         }
 
         [Fact]
