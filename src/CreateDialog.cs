@@ -214,8 +214,7 @@ namespace AppsTool
                             brandDict[brand] = new List<string>();
                         }
 
-                        List<string> templateList = brandDict[brand];
-                        templateList.Add(name);
+                        brandDict[brand].Add(name);
                     }
                 }
             }

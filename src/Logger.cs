@@ -21,9 +21,7 @@ namespace AppsTool
             logFileName = string.Empty;
             try
             {
-                string directory = Utils.GetExeDirectory();
-                string logName = "log";
-                logFileName = Path.Combine(directory, logName + ".txt");
+                logFileName = Path.Combine(Utils.GetExeDirectory(), "log.txt");
                 if (File.Exists(logFileName))
                 {
                     File.Delete(logFileName);
