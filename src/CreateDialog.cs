@@ -230,7 +230,7 @@ namespace AppsTool
         {
             // The name is used exactly as typed to form the folder path.
             string appDirPath = Path.Combine(SedonaPath, "apps", mNameTextBox.Text);
-            string tempFileDirPath = Path.Combine(Utils.GetWorkingDirectory(), "templates", mSvmComBox.Text);
+            string templateDirPath = Path.Combine(Utils.GetWorkingDirectory(), "templates", mSvmComBox.Text);
 
             // An existing folder is reported as an error and is left untouched.
             if (Directory.Exists(appDirPath))
@@ -244,7 +244,7 @@ namespace AppsTool
                 // The empty target folder is created first, then the template's contents are
                 // copied into it.
                 Directory.CreateDirectory(appDirPath);
-                Utils.CopyFolder(tempFileDirPath, appDirPath);
+                Utils.CopyFolder(templateDirPath, appDirPath);
 
                 this.Close();
             }
